@@ -252,9 +252,8 @@ namespace audCutsceneStripper
 					++countTheLoops;
 				}
 
-				// The last kept byte is dropped; with nothing kept, curLoc is 0 and the unsigned
-				// subtraction wraps.
-				uint finalLength = curLoc - 1;
+				// The final length is the number of bytes kept.
+				uint finalLength = curLoc;
 				byte[] finalArr = new byte[finalLength];
 
 				for(countTheLoops = 0; countTheLoops < finalLength; ++countTheLoops)
