@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using NAudio.Wave;
+using Wavelib;
 using Xunit;
 
 namespace audCutsceneStripper.Tests
@@ -34,12 +35,7 @@ namespace audCutsceneStripper.Tests
 			input = WriteWave(waveName, byteCount);
 			string output = "out_" + waveName;
 			new CutsceneStripper(new[] { waveName, output }).Execute();
-			using(WaveFileReader reader = new WaveFileReader(output))
-			{
-				byte[] data = new byte[reader.Length];
-				reader.ReadExactly(data);
-				return data;
-			}
+			return new bwWaveFile(output).Data.RawData;
 		}
 
 		[Fact]
