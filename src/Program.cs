@@ -68,9 +68,9 @@ namespace audCutsceneStripper
 			}
 			catch(Exception e)
 			{
-				// Read or format errors are only logged; the caller then sees an empty name and
-				// skips the wave.
+				// Read or format errors are logged and fail the step.
 				Console.WriteLine(e.Message);
+				throw;
 			}
 
 			return returnVal;
@@ -114,9 +114,9 @@ namespace audCutsceneStripper
 			}
 			catch(Exception e)
 			{
-				// A parse or format error is logged and whatever times were read so far are
-				// returned.
+				// A read, parse or format error is logged and fails the step.
 				Console.WriteLine(e.Message);
+				throw;
 			}
 
 			return returnVal;

@@ -43,6 +43,9 @@ namespace audCutsceneStripper.Tests
 		{
 			byte[] output = Strip("scene1_AUTO_EDIT.wav", 19200, "cut\tscene1_AUTO_EDIT.wav\n", "other,0,2\ncut,0,1,3,5\n", out byte[] input);
 			Assert.Equal(input[0..3200].Concat(input[9600..16000]), output);
+
+			// A malformed line fails the step instead of leaving the wave uncut.
+			Assert.Throws<Exception>(() => Strip("scene1_AUTO_EDIT.wav", 19200, "cut\tscene1_AUTO_EDIT.wav\n", "other,0\ncut,0,1,3,5\n", out input));
 		}
 
 		[Fact]
@@ -50,6 +53,8 @@ namespace audCutsceneStripper.Tests
 		{
 			byte[] output = Strip("scene2_TRIMMED.wav", 19200, "cut\tscene2_TRIMMED.wav\n", "cut,1,4\n", out byte[] input);
 			Assert.Equal(input[3200..], output);
+
+			Assert.Throws<FormatException>(() => Strip("scene2_TRIMMED.wav", 19200, "cut\tscene2_TRIMMED.wav\n", "cut,1,x\n", out input));
 		}
 
 		[Fact]
@@ -60,12 +65,11 @@ namespace audCutsceneStripper.Tests
 		}
 
 		[Fact]
-		public void BadAssociationLineLeavesTheWaveAndEmptyDataThrows()
+		public void BadAssociationLineAndEmptyDataThrow()
 		{
-			byte[] output = Strip("scene4_AUTO_EDIT.wav", 6400, "cut scene4_AUTO_EDIT.wav\n", "cut,0,1\n", out byte[] input);
-			Assert.Equal(input, output);
+			Assert.Throws<Exception>(() => Strip("scene4_AUTO_EDIT.wav", 6400, "cut scene4_AUTO_EDIT.wav\n", "cut,0,1\n", out _));
 
-			Assert.Throws<Exception>(() => Strip("scene5_TRIMMED.wav", 0, "cut\tscene5_TRIMMED.wav\n", "cut,1,2\n", out input));
+			Assert.Throws<Exception>(() => Strip("scene5_TRIMMED.wav", 0, "cut\tscene5_TRIMMED.wav\n", "cut,1,2\n", out _));
 		}
 	}
 }
