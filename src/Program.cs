@@ -268,8 +268,8 @@ namespace audCutsceneStripper
 			{
 				// Only the first frame value is used: everything before it is removed and the rest
 				// kept. An empty times list makes this index throw.
-				uint afterBytes = (uint)timesList[0] * sampPerFrame;
-				uint tmpSamp = afterBytes * sampleBits;
+				uint afterSamples = (uint)timesList[0] * sampPerFrame;
+				uint tmpSamp = afterSamples * sampleBits;
 
 				if(tmpSamp % 8 != 0)
 				{
