@@ -150,13 +150,12 @@ namespace audCutsceneStripper
 			if(WaveProperties.SourceAsset.Name.ToUpper().Contains("_AUTO_EDIT.WAV"))
 			{
 
-				uint length = Convert.ToUInt32(WaveFile.Data.RawData.Length);
-				byte[] arr = new byte[length];
+				byte[] arr = new byte[dataSize];
 				uint startSampleNumber = 0;
 				uint skipAtTheBeginningUntil = 0;
 				uint skipAtTheBeginningUntilBytes = 0;
-				uint skipAtTheEndAfter = length;
-				uint skipAtTheEndAfterBytes = length;
+				uint skipAtTheEndAfter = dataSize;
+				uint skipAtTheEndAfterBytes = dataSize;
 				uint tmpSamp;
 
 				if(timesList.Count != 0)
@@ -192,7 +191,7 @@ namespace audCutsceneStripper
 
 				// The loop advances once per byte: startSampleNumber counts skipped bytes, curLoc
 				// counts kept bytes, so the source index is always curLoc + startSampleNumber.
-				while((!endOfTheFileReached) && (curLoc < length) && ((curLoc + startSampleNumber) < dataSize))
+				while((!endOfTheFileReached) && (curLoc < dataSize) && ((curLoc + startSampleNumber) < dataSize))
 				{
 					if(countTheLoops < skipAtTheBeginningUntilBytes)
 					{
@@ -277,7 +276,7 @@ namespace audCutsceneStripper
 				}
 
 				uint afterThisManyBytes = tmpSamp / 8;
-				uint finalLength = Convert.ToUInt32(dataSize - afterThisManyBytes);
+				uint finalLength = dataSize - afterThisManyBytes;
 				byte[] finalArr = new byte[finalLength];
 
 				for(uint i = 0; i < finalLength && (i + afterThisManyBytes) < dataSize; ++i)
