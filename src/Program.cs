@@ -191,7 +191,7 @@ namespace audCutsceneStripper
 
 				// The loop advances once per byte: startSampleNumber counts skipped bytes, curLoc
 				// counts kept bytes, so the source index is always curLoc + startSampleNumber.
-				while((!endOfTheFileReached) && (curLoc < dataSize) && ((curLoc + startSampleNumber) < dataSize))
+				while((!endOfTheFileReached) && ((curLoc + startSampleNumber) < dataSize))
 				{
 					if(countTheLoops < skipAtTheBeginningUntilBytes)
 					{
