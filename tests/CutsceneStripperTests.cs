@@ -45,7 +45,7 @@ namespace audCutsceneStripper.Tests
 			Assert.Equal(input[0..3200].Concat(input[9600..16000]), output);
 
 			// A malformed line fails the step instead of leaving the wave uncut.
-			Assert.Throws<Exception>(() => Strip("scene1_AUTO_EDIT.wav", 19200, "cut\tscene1_AUTO_EDIT.wav\n", "other,0\ncut,0,1,3,5\n", out input));
+			Assert.Throws<Exception>(() => Strip("scene1_AUTO_EDIT.wav", 19200, "cut\tscene1_AUTO_EDIT.wav\n", "other,0\ncut,0,1,3,5\n", out _));
 		}
 
 		[Fact]
@@ -54,7 +54,7 @@ namespace audCutsceneStripper.Tests
 			byte[] output = Strip("scene2_TRIMMED.wav", 19200, "cut\tscene2_TRIMMED.wav\n", "cut,1,4\n", out byte[] input);
 			Assert.Equal(input[3200..], output);
 
-			Assert.Throws<FormatException>(() => Strip("scene2_TRIMMED.wav", 19200, "cut\tscene2_TRIMMED.wav\n", "cut,1,x\n", out input));
+			Assert.Throws<FormatException>(() => Strip("scene2_TRIMMED.wav", 19200, "cut\tscene2_TRIMMED.wav\n", "cut,1,x\n", out _));
 		}
 
 		[Fact]
